@@ -7,6 +7,23 @@ using System.Threading;
 
 namespace fenvilin.odeal
 {
+    public enum D2DCallbackKind
+    {
+        Unknown,
+        PaymentSuccess,
+        PaymentFailed,
+        PaymentCancelled,
+        BasketCancelled,
+        InvoiceCreated,
+        InvoiceCancelled,
+        Refund
+    }
+
+    public enum D2DCallbackSource
+    {
+        LocalListener // Yerel HttpListener (varsayılan)
+    }
+
     public class D2DCallbackEventArgs : EventArgs
     {
         public D2DCallbackKind Kind { get; set; }

@@ -22,13 +22,14 @@ namespace fenvilin.odeal
 
         // --- Odeal merkez ve callback sabitleri ---
         // Odeal merkez URL
-        private const string _baseUrl = "https://api.odeal.com";
+        private static readonly string _baseUrl = ConfigurationManager.AppSettings["Odeal.BaseUrl"] ?? "https://api.odeal.com";
 
         private readonly string _merchantKey;
         private readonly string _secretKey;
         private readonly string _externalDeviceKey; // Opsiyonel
 
         // Merkez callback sunucusuna X-ODEAL-REQUEST-KEY başlığıyla gönderilen anahtar.
+        // Ayarlardaki Odeal Request Key boşsa bu sabit kullanılır.
         private const string _odealRequestKey = "YOUR_ODEAL_REQUEST_KEY";
 
         // --- API yolları (D2D Callback/Yol tanımları) ---
@@ -42,7 +43,7 @@ namespace fenvilin.odeal
 
         // === Callback sabitleri (Bizim tarafımız — Callback sunucumuzun URL'leri) ===
         // Odeal panelindeki /configuration kaydında bu adreslerin verilmesi gerekir.
-        private const string CbBase = "https://callbacks.example";
+        private static readonly string CbBase = ConfigurationManager.AppSettings["Odeal.Callback.CentralUrl"] ?? "https://callbacks.example";
 
         public const string CallbackPaymentSucceeded = "https://callbacks.example/odeal/odeme-basarili";
         public const string CallbackPaymentCancelled = "https://callbacks.example/odeal/odeme-iptal";
@@ -103,6 +104,15 @@ namespace fenvilin.odeal
                 string storeKey = OdealSettings.Current.ExternalDeviceKey;
                 if (string.IsNullOrWhiteSpace(storeKey)) return _externalDeviceKey;
                 return storeKey.Trim();
+            }
+        }
+
+        private string OdealRequestKey
+        {
+            get
+            {
+                string storeKey = OdealSettings.Current.OdealRequestKey;
+                return string.IsNullOrWhiteSpace(storeKey) ? _odealRequestKey : storeKey.Trim();
             }
         }
 
@@ -242,7 +252,7 @@ namespace fenvilin.odeal
                     verifyCurrentAccount = CallbackPayout,
                     intentUri = CallbackIntentUrl,
                     terminalVendorName = "ODEAL",
-                    keyword = _odealRequestKey,
+                    keyword = OdealRequestKey,
                     notificationReturnUrl = CallbackPaymentCancelled
                 });
                 var response = PostAsync(_pathConfiguration, json).GetAwaiter().GetResult();
@@ -292,7 +302,7 @@ namespace fenvilin.odeal
             try
             {
                 var request = new HttpRequestMessage(HttpMethod.Get, CbBase + "/odeal/odeme-durum/" + Uri.EscapeDataString(refKod));
-                request.Headers.Add("X-ODEAL-REQUEST-KEY", _odealRequestKey);
+                request.Headers.Add("X-ODEAL-REQUEST-KEY", OdealRequestKey);
                 var response = _http.SendAsync(request).GetAwaiter().GetResult();
                 if (!response.IsSuccessStatusCode) return null;
                 var body = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();

@@ -23,4 +23,8 @@ namespace fenvilin.odeal {
         public int sectionCount { get; set; }
         public List<Section> sections { get; set; }
     }
+
+    class Plus { }
+
+    class Section { }
 }

@@ -14,6 +14,9 @@ namespace fenvilin.odeal
         private static readonly object _lock = new object();
         private static readonly string _logDir;
 
+        /// <summary>Yazılan her log satırı (ana penceredeki "Init" sekmesi dinler).</summary>
+        public static event Action<string> LineWritten;
+
         static Logger()
         {
             // Falls back to the working directory when no directory can be taken from the assembly
@@ -38,6 +41,7 @@ namespace fenvilin.odeal
                 {
                     File.AppendAllText(GetLogFile(),
                         DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + message + Environment.NewLine);
+                    LineWritten?.Invoke(message);
                 }
                 catch { }
             }
@@ -51,6 +55,7 @@ namespace fenvilin.odeal
                 {
                     File.AppendAllText(GetLogFile(),
                         DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + message + Environment.NewLine + ex + Environment.NewLine);
+                    LineWritten?.Invoke(message + Environment.NewLine + ex);
                 }
                 catch { }
             }
@@ -73,6 +78,7 @@ namespace fenvilin.odeal
                     sb.AppendLine(responseJson);
                     sb.AppendLine("════════════════════════════════════════════════════");
                     File.AppendAllText(GetLogFile(), sb.ToString());
+                    LineWritten?.Invoke(sb.ToString());
                 }
                 catch { }
             }

@@ -3,6 +3,9 @@ using Newtonsoft.Json;
 
 namespace fenvilin.odeal
 {
+    public delegate void DeviceStateCallback(bool isConnected, string id);
+    public delegate void SerialInCallback(int type, string value);
+
     /// <summary>
     /// Process-wide singleton. Basket operations are passed on to D2DClient.Instance, and results
     /// are returned to RESPOS through the registered callbacks.

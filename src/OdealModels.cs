@@ -1,5 +1,44 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace fenvilin.odeal
 {
+    /// <summary>
+    /// RESPOS'un JSON olarak gönderdiği sepet. Tutarlar kuruş cinsindendir.
+    /// </summary>
+    public class Basket
+    {
+        public string basketID { get; set; }
+        public string externalDeviceKey { get; set; }
+        public string basketType { get; set; } // CURRENT_ACCOUNT | ADVANCE | boş
+        public int foodCardBrandId { get; set; }
+        public CustomerInfo customerInfo { get; set; }
+        public List<Item> items { get; set; }
+        public List<PaymentItem> paymentItems { get; set; }
+
+        /// <summary>Sepet toplamı (kuruş): kalemlerin satır toplamlarının (price) toplamı.</summary>
+        public int calculatePrice()
+        {
+            return (items ?? new List<Item>()).Sum(i => i.price);
+        }
+    }
+
+    public class CustomerInfo
+    {
+        public string name { get; set; }
+        public string taxID { get; set; }
+        public string email { get; set; }
+        public string telephone { get; set; }
+        public string taxScheme { get; set; }
+        public string cityName { get; set; }
+        public string region { get; set; }
+        public string citySubdivisonName { get; set; }
+        public string street { get; set; }
+        public string buildingName { get; set; }
+        public string buildingNumber { get; set; }
+        public string room { get; set; }
+    }
+
     public class Item
     {
         public string barcode { get; set; }
