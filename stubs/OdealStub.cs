@@ -77,6 +77,7 @@ namespace fenvilin.odeal.stubs
 
                 byte[] bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(reply));
                 ctx.Response.StatusCode = status;
+                ctx.Response.KeepAlive = false;
                 ctx.Response.ContentType = "application/json";
                 ctx.Response.ContentLength64 = bytes.Length;
                 ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
