@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Net.Http;
 using System.Windows.Forms;
 using fenvilin.odeal;
@@ -52,7 +54,21 @@ public class MainWindowTests
             Assert.Equal("Zenvofen Odeal Gateway", form.Text);
             Assert.Equal(new[] { "ÖDEAL Ayarları", "Init" },
                 Ui.Find<TabControl>(form, "tabControl1").TabPages.Cast<TabPage>().Select(p => p.Text));
+            Assert.Equal("", Ui.Find<Label>(form, "lblDurum").Text);
         }
+
+        // Dinleyicinin portu doluyken pencere yine açılır ve kullanıcıya söyler.
+        var busy = new TcpListener(IPAddress.Loopback, 18787);
+        busy.Start();
+        try
+        {
+            using (var form = new Form1())
+            {
+                form.Show();
+                Assert.StartsWith("Callback dinleyicisi başlatılamadı", Ui.Find<Label>(form, "lblDurum").Text);
+            }
+        }
+        finally { busy.Stop(); }
     }
 
     [Fact]
