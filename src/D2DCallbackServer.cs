@@ -84,7 +84,9 @@ namespace fenvilin.odeal
                 try
                 {
                     string body = "";
-                    using (var sr = new StreamReader(ctx.Request.InputStream, ctx.Request.ContentEncoding ?? Encoding.UTF8))
+                    // Content-Type'ta charset yoksa ContentEncoding sistem kod sayfasına düşer; gövde UTF-8 okunur.
+                    bool hasCharset = (ctx.Request.ContentType ?? "").IndexOf("charset=", StringComparison.OrdinalIgnoreCase) >= 0;
+                    using (var sr = new StreamReader(ctx.Request.InputStream, hasCharset ? ctx.Request.ContentEncoding : Encoding.UTF8))
                         body = sr.ReadToEnd();
 
                     var kind = MapKind(ctx.Request.Url.AbsolutePath);

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Windows.Forms;
 
 namespace fenvilin.odeal
@@ -100,7 +101,7 @@ namespace fenvilin.odeal
                 return;
             }
 
-            if (textBox1.Text == "0000")
+            if (textBox1.Text == (ConfigurationManager.AppSettings["CikisSifresi"] ?? "0000"))
             {
                 isPassword = true;
                 this.Close();

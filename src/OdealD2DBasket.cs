@@ -252,8 +252,8 @@ namespace fenvilin.odeal
             {
                 referenceCode  = string.IsNullOrWhiteSpace(taxId) ? "MISAFIR" : taxId,
                 type           = isCorporate ? "CORPORATE" : "INDIVIDUAL",
-                title          = isCorporate ? c.name : ((c.name ?? "Misafir").Trim()),
-                name           = isCorporate ? null : ((c.name ?? "Misafir").Trim()),
+                title          = isCorporate ? c.name : (string.IsNullOrWhiteSpace(c.name) ? "Misafir" : c.name.Trim()),
+                name           = isCorporate ? null : (string.IsNullOrWhiteSpace(c.name) ? "Misafir" : c.name.Trim()),
                 surname        = isCorporate ? null : ".",
                 identityNumber = isCorporate ? null : (taxId.Length == 11 ? taxId : "11111111111"),
                 taxNumber      = isCorporate ? taxId : null,

@@ -93,9 +93,9 @@ public class D2DTests : IDisposable
         Assert.Equal(new[] { "CORPORATE", "Örnek Ltd", null, "1234567890", "Belirtilmemis", "5000000000", "Belirtilmemis", "Çankaya", "Atatürk Cd. 5" },
             new[] { "type", "title", "name", "taxNumber", "taxOffice", "gsmNumber", "city", "town", "address" }.Select(k => (string)corporate[k]));
 
-        JToken guest = customer("K2", new CustomerInfo { email = "misafir@example.com", taxID = "123" });
-        Assert.Equal(new[] { "123", "INDIVIDUAL", "Misafir", ".", "11111111111", null },
-            new[] { "referenceCode", "type", "name", "surname", "identityNumber", "address" }.Select(k => (string)guest[k]));
+        JToken guest = customer("K2", new CustomerInfo { name = " ", email = "misafir@example.com", taxID = "123" });
+        Assert.Equal(new[] { "123", "INDIVIDUAL", "Misafir", "Misafir", ".", "11111111111", null },
+            new[] { "referenceCode", "type", "title", "name", "surname", "identityNumber", "address" }.Select(k => (string)guest[k]));
     }
 
     [Fact]
@@ -169,6 +169,9 @@ public class D2DTests : IDisposable
             Assert.Equal("Ödeal konfigürasyonu kaydedildi.", Ui.Find<Label>(form, "lblDurum").Text);
             Assert.Equal("kayitli-anahtar", (string)_stub.Configuration["keyword"]);
             Assert.Equal(D2DClient.CallbackPaymentSucceeded, (string)_stub.Configuration["success"]);
+            // Fatura ve iade adresleri PLU/doğrulama uçlarına kaydedilmez.
+            Assert.Equal(new string[] { null, null, null },
+                new[] { "pluStatus", "verifyBasketReferenceCode", "verifyCurrentAccount" }.Select(k => (string)_stub.Configuration[k]));
 
             _stub.Stop();
             Ui.Click(form, "btnKonfigurasyon");

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
 using System.Windows.Forms;
 using fenvilin.odeal;
 using Newtonsoft.Json;
@@ -135,7 +137,7 @@ public class MainWindowTests
             box.Text = "";
             Ui.Click(password, "button6");
             empty = Ui.Find<Label>(password, "lblHata").Text;
-            box.Text = "1234";
+            box.Text = "0000";
             Ui.Click(password, "button6");
             wrong = Ui.Find<Label>(password, "lblHata").Text + "|" + box.Text;
             password.Close();
@@ -147,7 +149,7 @@ public class MainWindowTests
 
         Ui.OnModal<Form2>(password =>
         {
-            Ui.Find<TextBox>(password, "textBox1").Text = "0000";
+            Ui.Find<TextBox>(password, "textBox1").Text = "4321";
             Ui.Click(password, "button6");
         });
         form.Close();
@@ -165,8 +167,10 @@ public class MainWindowTests
         using (var form = new Form1())
         using (var http = new HttpClient())
         {
-            const string body = "{\"basketReferenceCode\":\"R1\"}";
-            var response = http.PostAsync("http://127.0.0.1:18787/odeal/payment-success", new StringContent(body)).Result;
+            const string body = "{\"basketReferenceCode\":\"R1\",\"musteri\":\"Şükrü Çağlar\"}";
+            var content = new ByteArrayContent(Encoding.UTF8.GetBytes(body));
+            content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+            var response = http.PostAsync("http://127.0.0.1:18787/odeal/payment-success", content).Result;
             Assert.Equal(200, (int)response.StatusCode);
             Assert.Equal("{\"ok\":true}", response.Content.ReadAsStringAsync().Result);
             Tuple<int, string> callback;
