@@ -53,7 +53,7 @@ namespace fenvilin.odeal
         
         private const string CallbackBasket = "https://callbacks.example/odeal/sepet";
         private const string CallbackCustomerGet = "https://callbacks.example/odeal/musteri";
-        private const string CallbackPayout = "https://callbacks.example/odeal/iade";
+        private const string CallbackRefund = "https://callbacks.example/odeal/iade";
         private const string CallbackIntentUrl = "https://intent.example"; // Intent üzerinden ödeme başlatma sayfası (cihazda)
 
         private D2DClient()
@@ -244,7 +244,7 @@ namespace fenvilin.odeal
                     customer = CallbackCustomerGet,
                     customerQuery = (string)null,
                     success = CallbackPaymentSucceeded,
-                    refund = CallbackPayout,
+                    refund = CallbackRefund,
                     cancel = CallbackPaymentCancelled,
                     fail = CallbackPaymentFailed,
                     pluStatus = (string)null,
