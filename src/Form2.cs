@@ -19,8 +19,8 @@ namespace fenvilin.odeal
         #region
         private System.ComponentModel.IContainer components = null;
         private System.Windows.Forms.Label lblInfo;
-        private System.Windows.Forms.TextBox textBox1;
-        private System.Windows.Forms.Button button6;
+        private System.Windows.Forms.TextBox txtSifre;
+        private System.Windows.Forms.Button btnTamam;
         private System.Windows.Forms.Label lblHata;
         #endregion
 
@@ -32,40 +32,40 @@ namespace fenvilin.odeal
             InitializeComponent();
 
             // Placeholder metnini göster
-            textBox1.Text = Placeholder;
+            txtSifre.Text = Placeholder;
             // The placeholder is shown in gray with masking off ('\0'), so it reads as a hint
             // instead of asterisks.
-            textBox1.ForeColor = System.Drawing.Color.Gray;
-            textBox1.PasswordChar = '\0';
+            txtSifre.ForeColor = System.Drawing.Color.Gray;
+            txtSifre.PasswordChar = '\0';
 
             // Focus aldığında placeholder'ı kaldır
-            textBox1.Enter += (s, ev) =>
+            txtSifre.Enter += (s, ev) =>
             {
                 // Clears only when the box holds exactly the placeholder, so typed text survives a
                 // refocus.
-                if (textBox1.Text == Placeholder)
+                if (txtSifre.Text == Placeholder)
                 {
-                    textBox1.Text = "";
-                    textBox1.ForeColor = System.Drawing.Color.Black;
-                    textBox1.PasswordChar = '*';
+                    txtSifre.Text = "";
+                    txtSifre.ForeColor = System.Drawing.Color.Black;
+                    txtSifre.PasswordChar = '*';
                 }
             };
 
             // Focus kaybolduğunda boşsa placeholder göster
-            textBox1.Leave += (s, ev) =>
+            txtSifre.Leave += (s, ev) =>
             {
-                if (string.IsNullOrEmpty(textBox1.Text))
+                if (string.IsNullOrEmpty(txtSifre.Text))
                 {
                     // Masking is turned off before the placeholder is restored, so the hint is
                     // never shown as asterisks.
-                    textBox1.PasswordChar = '\0';
-                    textBox1.ForeColor = System.Drawing.Color.Gray;
-                    textBox1.Text = Placeholder;
+                    txtSifre.PasswordChar = '\0';
+                    txtSifre.ForeColor = System.Drawing.Color.Gray;
+                    txtSifre.Text = Placeholder;
                 }
             };
         }
 
-        private void button6_Click(object sender, EventArgs e)
+        private void btnTamam_Click(object sender, EventArgs e)
         {
             SifreKontrol();
         }
@@ -94,14 +94,14 @@ namespace fenvilin.odeal
         {
             // The placeholder counts as empty input; without this check the hint text would be
             // compared as a password.
-            if (string.IsNullOrEmpty(textBox1.Text) || textBox1.Text == Placeholder)
+            if (string.IsNullOrEmpty(txtSifre.Text) || txtSifre.Text == Placeholder)
             {
                 lblHata.Text = "Lütfen şifrenizi giriniz.";
-                textBox1.Focus();
+                txtSifre.Focus();
                 return;
             }
 
-            if (textBox1.Text == (ConfigurationManager.AppSettings["CikisSifresi"] ?? "0000"))
+            if (txtSifre.Text == (ConfigurationManager.AppSettings["CikisSifresi"] ?? "0000"))
             {
                 isPassword = true;
                 this.Close();
@@ -111,8 +111,8 @@ namespace fenvilin.odeal
                 lblHata.Text = "Girdiğiniz şifre hatalıdır. Lütfen tekrar deneyiniz.";
                 // A failed attempt clears the box so the next try starts blank, and the error
                 // label stays visible.
-                textBox1.Clear();
-                textBox1.Focus();
+                txtSifre.Clear();
+                txtSifre.Focus();
             }
         }
 
@@ -131,8 +131,8 @@ namespace fenvilin.odeal
         private void InitializeComponent()
         {
             this.lblInfo = new System.Windows.Forms.Label();
-            this.textBox1 = new System.Windows.Forms.TextBox();
-            this.button6 = new System.Windows.Forms.Button();
+            this.txtSifre = new System.Windows.Forms.TextBox();
+            this.btnTamam = new System.Windows.Forms.Button();
             this.lblHata = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
@@ -147,14 +147,14 @@ namespace fenvilin.odeal
             this.lblInfo.Text = "Uygulamayı kapatabilmek için yetkili şifresinin girilmesi gerekmektedir.";
             this.lblInfo.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             // 
-            // textBox1
+            // txtSifre
             // 
-            this.textBox1.Location = new System.Drawing.Point(45, 75);
-            this.textBox1.Name = "textBox1";
-            this.textBox1.PasswordChar = '*';
-            this.textBox1.Size = new System.Drawing.Size(175, 20);
-            this.textBox1.TabIndex = 0;
-            this.textBox1.Text = "";
+            this.txtSifre.Location = new System.Drawing.Point(45, 75);
+            this.txtSifre.Name = "txtSifre";
+            this.txtSifre.PasswordChar = '*';
+            this.txtSifre.Size = new System.Drawing.Size(175, 20);
+            this.txtSifre.TabIndex = 0;
+            this.txtSifre.Text = "";
             // 
             // lblHata
             // 
@@ -166,20 +166,20 @@ namespace fenvilin.odeal
             this.lblHata.TabIndex = 2;
             this.lblHata.Text = "";
             // 
-            // button6
+            // btnTamam
             // 
-            this.button6.BackColor = System.Drawing.Color.FromArgb(59, 176, 113);
-            this.button6.FlatAppearance.BorderSize = 0;
-            this.button6.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.button6.Font = new System.Drawing.Font("Segoe UI", 18F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(162)));
-            this.button6.ForeColor = System.Drawing.Color.White;
-            this.button6.Location = new System.Drawing.Point(45, 145);
-            this.button6.Name = "button6";
-            this.button6.Size = new System.Drawing.Size(175, 48);
-            this.button6.TabIndex = 1;
-            this.button6.Text = "Tamam";
-            this.button6.UseVisualStyleBackColor = false;
-            this.button6.Click += new System.EventHandler(this.button6_Click);
+            this.btnTamam.BackColor = System.Drawing.Color.FromArgb(59, 176, 113);
+            this.btnTamam.FlatAppearance.BorderSize = 0;
+            this.btnTamam.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.btnTamam.Font = new System.Drawing.Font("Segoe UI", 18F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(162)));
+            this.btnTamam.ForeColor = System.Drawing.Color.White;
+            this.btnTamam.Location = new System.Drawing.Point(45, 145);
+            this.btnTamam.Name = "btnTamam";
+            this.btnTamam.Size = new System.Drawing.Size(175, 48);
+            this.btnTamam.TabIndex = 1;
+            this.btnTamam.Text = "Tamam";
+            this.btnTamam.UseVisualStyleBackColor = false;
+            this.btnTamam.Click += new System.EventHandler(this.btnTamam_Click);
             // 
             // Form2
             // 
@@ -188,8 +188,8 @@ namespace fenvilin.odeal
             this.ClientSize = new System.Drawing.Size(266, 220);
             this.Controls.Add(this.lblInfo);
             this.Controls.Add(this.lblHata);
-            this.Controls.Add(this.button6);
-            this.Controls.Add(this.textBox1);
+            this.Controls.Add(this.btnTamam);
+            this.Controls.Add(this.txtSifre);
             this.KeyPreview = true;
             this.Name = "Form2";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;

@@ -133,12 +133,12 @@ public class MainWindowTests
         string empty = null, wrong = null;
         Ui.OnModal<Form2>(password =>
         {
-            var box = Ui.Find<TextBox>(password, "textBox1");
+            var box = Ui.Find<TextBox>(password, "txtSifre");
             box.Text = "";
-            Ui.Click(password, "button6");
+            Ui.Click(password, "btnTamam");
             empty = Ui.Find<Label>(password, "lblHata").Text;
             box.Text = "0000";
-            Ui.Click(password, "button6");
+            Ui.Click(password, "btnTamam");
             wrong = Ui.Find<Label>(password, "lblHata").Text + "|" + box.Text;
             password.Close();
         });
@@ -149,8 +149,8 @@ public class MainWindowTests
 
         Ui.OnModal<Form2>(password =>
         {
-            Ui.Find<TextBox>(password, "textBox1").Text = "4321";
-            Ui.Click(password, "button6");
+            Ui.Find<TextBox>(password, "txtSifre").Text = "4321";
+            Ui.Click(password, "btnTamam");
         });
         form.Close();
         Assert.True(form.IsDisposed);
